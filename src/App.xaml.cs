@@ -110,10 +110,10 @@ namespace IntraoralCamera
             DefaultLanguage = string.Empty;
             try
             {
-                // When the key is absent, ToString throws. The catch then skips the DeviceMode
-                // assignment.
+                // When a key is absent, or DeviceType is no number, the catch skips the rest, and
+                // DeviceMode stays 0 (USB).
                 DefaultLanguage = ConfigurationManager.AppSettings["DefaultLanguage"].ToString();
-                IntraoralCamera.MainWindow.DeviceMode = 1;
+                IntraoralCamera.MainWindow.DeviceMode = int.Parse(ConfigurationManager.AppSettings["DeviceType"]);
             }
             catch (Exception)
             {

@@ -5,7 +5,6 @@ using System.Windows;
 using IntraoralCamera.Model;
 using IntraoralCamera.View;
 using Evlarix.Common;
-using RtlOffice;
 
 namespace IntraoralCamera
 {

@@ -1,7 +1,6 @@
 using IntraoralCamera.BottonAction;
 using IntraoralCamera.Model;
 using IntraoralCamera.View;
-using Microsoft.Expression.Interactivity.Core;
 using System;
 using System.Data.OleDb;
 using System.Drawing;

@@ -128,6 +128,7 @@ namespace IntraoralCamera
             hwnd = new WindowInteropHelper(this).Handle;
             HwndSource source = HwndSource.FromHwnd(hwnd);
             source.AddHook(new HwndSourceHook(WndProc));
+            CommonFun.RegAllHotKey(hwnd);
         }
 
         public MainWindow()
@@ -145,6 +146,7 @@ namespace IntraoralCamera
             Log.Information("数据库文件初始化完成.");
 
             InitializeComponent();
+            (DeviceMode == 0 ? usbRadio : wifireRadio).IsChecked = true;
 
             WindowState = WindowState.Maximized;
 
@@ -701,8 +703,9 @@ namespace IntraoralCamera
                 return;
             }
 
-            // Phone must be at least three characters, with the first and last being digits.
-            Regex phoneReg = new Regex(@"^[\d]+[\d|-]+[\d]+$");
+            // Phone must be at least three characters of digits and dashes, with the first and last
+            // being digits.
+            Regex phoneReg = new Regex(@"^[\d]+[\d-]+[\d]+$");
             string phone = txtPhone.Text;
             if (!phoneReg.IsMatch(phone))
             {
@@ -735,15 +738,7 @@ namespace IntraoralCamera
 
             if (CommonFun.AddPatient(patient))
             {
-                mainViewModel.Id = patient.Id;
-                mainViewModel.Name = patient.Name;
-                mainViewModel.Age = patient.Age;
-                mainViewModel.Sex = patient.Sex;
-                mainViewModel.Description = patient.Description;
-                mainViewModel.Phone = patient.Phone;
-                mainViewModel.Adress = patient.Adress;
-                PicListBoxsInit(CommonFun.GetCurUserPicPath(mainViewModel.Id, mainViewModel.Name));
-                VideoListBoxsInit(CommonFun.GetCurUserVideoPath(mainViewModel.Id, mainViewModel.Name));
+                SetCurPatient(patient);
                 Log.Information("Add Patient ok");
             }
             else
@@ -767,6 +762,23 @@ namespace IntraoralCamera
             txtAge.Visibility = Visibility.Hidden;
             txtPhone.Visibility = Visibility.Hidden;
             txtAdress.Visibility = Visibility.Hidden;
+        }
+
+        /// <summary>
+        /// Makes the patient the current one: the patient fields and the picture and video lists
+        /// follow it.
+        /// </summary>
+        public void SetCurPatient(Patient patient)
+        {
+            mainViewModel.Id = patient.Id;
+            mainViewModel.Name = patient.Name;
+            mainViewModel.Age = patient.Age;
+            mainViewModel.Sex = patient.Sex;
+            mainViewModel.Description = patient.Description;
+            mainViewModel.Phone = patient.Phone;
+            mainViewModel.Adress = patient.Adress;
+            PicListBoxsInit(CommonFun.GetCurUserPicPath(mainViewModel.Id, mainViewModel.Name));
+            VideoListBoxsInit(CommonFun.GetCurUserVideoPath(mainViewModel.Id, mainViewModel.Name));
         }
 
         private void CancelAddBtn_Click(object sender, RoutedEventArgs e)
@@ -1510,9 +1522,10 @@ namespace IntraoralCamera
             picture.PicFullName = diyPicFullName;
             picture.PicName = diyPicName;
 
-            // Busy-waits in 10 ms steps until the SDK reports the photo file. There is no timeout,
-            // so this blocks the calling thread until the SDK sets the name.
-            while (CaptureSDK.PhotoFileName.Length <= 0)
+            // In WiFi mode the frame loop writes the photo on its next frame and only then sets
+            // PhotoFileName, so this waits in 10 ms steps until it has. CaptureSDK.Snapshot (USB)
+            // sets no name, so nothing is waited for there.
+            while (DeviceMode == 1 && CaptureSDK.PhotoFileName.Length <= 0)
             {
                 Thread.Sleep(10);
             }

@@ -1,7 +1,5 @@
-using IntraoralCamera.Common;
 using IntraoralCamera.Model;
 using IntraoralCamera.Properties;
-using IntraoralCamera.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

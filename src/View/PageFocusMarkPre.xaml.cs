@@ -247,10 +247,11 @@ namespace IntraoralCamera.View
             picture.PicName = CommonFun.CreatFileName(".jpg");
             picture.PicFullName = dirPath + picture.PicName;
 
-            // Each source must be a file URI, since AbsolutePath is sent to MergeImages as a path.
-            // Empty tiles send the placeholder's path, so they show as that image.
-            CommonFun.MergeImages(new Uri(focus1.Source.ToString()).AbsolutePath, new Uri(focus2.Source.ToString()).AbsolutePath,
-                 new Uri(focus3.Source.ToString()).AbsolutePath, new Uri(focus4.Source.ToString()).AbsolutePath,
+            // Each source is sent to MergeImages as its local file path, unescaped, so names with
+            // spaces or Chinese letters still name the file. Empty tiles send the placeholder's
+            // pack address, which names no file, so their quarter stays blank.
+            CommonFun.MergeImages(new Uri(focus1.Source.ToString()).LocalPath, new Uri(focus2.Source.ToString()).LocalPath,
+                 new Uri(focus3.Source.ToString()).LocalPath, new Uri(focus4.Source.ToString()).LocalPath,
                   picture.PicFullName, 1280, 960);
             System.Threading.Thread.Sleep(100);
             this.Dispatcher.Invoke(new Action(() =>

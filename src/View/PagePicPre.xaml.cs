@@ -128,6 +128,9 @@ namespace IntraoralCamera.View
         /// <param name="e"></param>
         private void Grid_MouseEnter(object sender, MouseEventArgs e)
         {
+            PicOperateSet();
+            PicOperateBack.Visibility = Visibility.Visible;
+            PicOperateNext.Visibility = Visibility.Visible;
             picTurnLR.Visibility = Visibility.Visible;
         }
 

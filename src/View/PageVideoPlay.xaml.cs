@@ -65,6 +65,10 @@ namespace IntraoralCamera.View
             try
             {
                 VideoPlay.Play();
+                // MediaOpened should come within 3 seconds; DelayFun then tells the user if it
+                // never did.
+                Thread thread = new Thread(DelayFun);
+                thread.Start(3000);
             }
             catch (Exception exp)
             {

@@ -71,6 +71,7 @@ namespace IntraoralCamera.View
             ppvModel.Phone = pmvModel.Phone;
             ppvModel.Adress = pmvModel.Adress;
             ppvModel.CreatLTime = pmvModel.CreatLTime;
+            ppvModel.Description = pmvModel.Description;
 
             // Both collections are replaced before Window_Loaded fills the history, so the
             // ListViews are bound to these instances from then on.
@@ -289,9 +290,8 @@ namespace IntraoralCamera.View
                 Log.Error(ex.Message);
             }
             // The phone must start and end with a digit and have at least three characters of
-            // digits or dashes, e.g. "138-0000" passes, while "12" and "-123" fail; the "|" inside
-            // the class also lets "|" through.
-            r = new System.Text.RegularExpressions.Regex("^[\\d]+[\\d|-]+[\\d]+$");
+            // digits or dashes, e.g. "138-0000" passes, while "12" and "-123" fail.
+            r = new System.Text.RegularExpressions.Regex("^[\\d]+[\\d-]+[\\d]+$");
             string str = this.txtPhone.Text;
 
             if (!r.IsMatch(str))
