@@ -114,9 +114,20 @@ namespace IntraoralCamera
             return 1;
         }
        
+        static Task previewTask = null;
+
+        /// <summary>
+        /// Ends the frame loop of StartPreNew and waits until it has let the camera go, so that a
+        /// new preview never runs beside the old one.
+        /// </summary>
         public static void StopPreNew()
         {
-            
+            IsPreview = false;
+            if (previewTask != null)
+            {
+                previewTask.Wait();
+                previewTask = null;
+            }
         }
 
 
@@ -196,8 +207,8 @@ namespace IntraoralCamera
             W = w;
             H = h;
 
-            await Task.Run(() => {
-                IsPreview = true;
+            IsPreview = true;
+            previewTask = Task.Run(() => {
                 g = System.Drawing.Graphics.FromHwnd(videHander);
                 // 循环取jpg格式图片
                 while (IsPreview)
@@ -270,8 +281,13 @@ namespace IntraoralCamera
                         System.Threading.Thread.Sleep(TimeSpan.FromMilliseconds(5));
                     }
                 }
-
+                if (writer != null)
+                {
+                    writer.Close();
+                }
+                ML_Lib.ML_StopPreview(pCamera);
             });
+            await previewTask;
         }
 
         //byte[] 转图片

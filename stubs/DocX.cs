@@ -38,10 +38,6 @@ namespace Xceed.Words.NET
         /// <summary>Loads a document from a copy of the stream's contents.</summary>
         public static DocX Load(Stream stream)
         {
-            if (stream == null)
-            {
-                throw new ArgumentNullException(nameof(stream));
-            }
             var copy = new MemoryStream();
             stream.CopyTo(copy);
             copy.Position = 0;
@@ -51,10 +47,6 @@ namespace Xceed.Words.NET
         /// <summary>Adds an image part with the stream's data to the document.</summary>
         public Image AddImage(Stream imageStream, string contentType)
         {
-            if (imageStream == null)
-            {
-                throw new ArgumentNullException(nameof(imageStream));
-            }
             MainDocumentPart main = package.MainDocumentPart;
             ImagePart part = main.AddImagePart(contentType);
             part.FeedData(imageStream);
@@ -142,10 +134,6 @@ namespace Xceed.Words.NET
         /// <summary>Replaces every occurrence of a text in the cell, also across runs.</summary>
         public void ReplaceText(string oldValue, string newValue)
         {
-            if (string.IsNullOrEmpty(oldValue))
-            {
-                throw new ArgumentException("The text to replace must not be empty.", nameof(oldValue));
-            }
             foreach (W.Paragraph paragraph in cell.Descendants<W.Paragraph>())
             {
                 ReplaceInParagraph(paragraph, oldValue, newValue ?? string.Empty);
@@ -198,10 +186,6 @@ namespace Xceed.Words.NET
         /// <summary>Adds the picture inline at the end of the paragraph.</summary>
         public Paragraph AppendPicture(Picture picture)
         {
-            if (picture == null)
-            {
-                throw new ArgumentNullException(nameof(picture));
-            }
             long cx = picture.Width * EmusPerPixel;
             long cy = picture.Height * EmusPerPixel;
             uint id = picture.Document.NextDrawingId();
@@ -256,10 +240,6 @@ namespace Xceed.Words.NET
         /// <summary>Makes a picture of the image shown at the given size in pixels.</summary>
         public Picture CreatePicture(int height, int width)
         {
-            if (height <= 0 || width <= 0)
-            {
-                throw new ArgumentException("Height and width must be positive.");
-            }
             return new Picture(document, relationshipId, height, width);
         }
     }

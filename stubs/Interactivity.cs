@@ -23,10 +23,6 @@ namespace System.Windows.Interactivity
         /// <summary>Gets the behaviours of an element, creating the collection on first use.</summary>
         public static BehaviorCollection GetBehaviors(DependencyObject obj)
         {
-            if (obj == null)
-            {
-                throw new ArgumentNullException(nameof(obj));
-            }
             var behaviors = (BehaviorCollection)obj.GetValue(BehaviorsProperty);
             if (behaviors == null)
             {
@@ -49,38 +45,14 @@ namespace System.Windows.Interactivity
 
         protected override void InsertItem(int index, Behavior item)
         {
-            if (item == null)
-            {
-                throw new ArgumentNullException(nameof(item));
-            }
             item.Attach(owner);
             base.InsertItem(index, item);
-        }
-
-        protected override void SetItem(int index, Behavior item)
-        {
-            if (item == null)
-            {
-                throw new ArgumentNullException(nameof(item));
-            }
-            this[index].Detach();
-            item.Attach(owner);
-            base.SetItem(index, item);
         }
 
         protected override void RemoveItem(int index)
         {
             this[index].Detach();
             base.RemoveItem(index);
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (Behavior behavior in this)
-            {
-                behavior.Detach();
-            }
-            base.ClearItems();
         }
     }
 

@@ -32,31 +32,9 @@ namespace AForge.Video.FFMPEG
         private int width;
         private int height;
 
-        /// <summary>Whether a file is open for writing.</summary>
-        public bool IsOpen
-        {
-            get { return process != null; }
-        }
-
         /// <summary>Starts a new video file, overwriting any existing one.</summary>
         public void Open(string fileName, int width, int height, int frameRate, VideoCodec codec, int bitRate)
         {
-            if (string.IsNullOrEmpty(fileName))
-            {
-                throw new ArgumentException("A file name is required.", nameof(fileName));
-            }
-            if (width <= 0 || height <= 0)
-            {
-                throw new ArgumentException("Width and height must be positive.");
-            }
-            if (frameRate <= 0)
-            {
-                throw new ArgumentOutOfRangeException(nameof(frameRate));
-            }
-            if (codec != VideoCodec.MPEG4)
-            {
-                throw new ArgumentOutOfRangeException(nameof(codec));
-            }
             Close();
 
             string arguments = string.Format(
@@ -98,18 +76,6 @@ namespace AForge.Video.FFMPEG
         /// <summary>Appends one frame; it must have the size given to Open.</summary>
         public void WriteVideoFrame(Bitmap frame)
         {
-            if (frame == null)
-            {
-                throw new ArgumentNullException(nameof(frame));
-            }
-            if (process == null)
-            {
-                throw new IOException("The video file is not open.");
-            }
-            if (frame.Width != width || frame.Height != height)
-            {
-                throw new ArgumentException("The frame must be " + width + "x" + height + " pixels.", nameof(frame));
-            }
 
             Bitmap source = frame;
             if (frame.PixelFormat != PixelFormat.Format24bppRgb)
