@@ -149,7 +149,7 @@ namespace IntraoralCamera
                 var resourceDictionary = dictionaryList.FirstOrDefault(d => d.Source.OriginalString.Equals(requestedCulture));
                 if (resourceDictionary == null)//若已选语言资源文件不存在，则选择默认zh-CN
                 {
-                    requestedCulture = @"Resources\StringResource.zh-CN.xaml";
+                    requestedCulture = @"Resources/StringResource.zh-CN.xaml";
                     resourceDictionary = dictionaryList.FirstOrDefault(d => d.Source.OriginalString.Equals(requestedCulture));
                 }
 

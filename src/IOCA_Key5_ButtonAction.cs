@@ -154,8 +154,7 @@ namespace IntraoralCamera
                  */
                 if ((tmpspi & 0x07) == 0x02 && key2StateType == ButtonStateType.Key_Up)
                 {
-                    // Same press logic with code 0x02. Here a release only counts from Key_Down,
-                    // so after a long press the state stays None.
+                    // Same press, click and long-press logic as key0, using code 0x02.
                     key2StateType = ButtonStateType.Key_Down;
                     Device_LastTimeSpan = new TimeSpan(DateTime.Now.Ticks);
                     Log.Information("key2 按下");
@@ -164,17 +163,17 @@ namespace IntraoralCamera
                 {
                     TimeSpan timeSpan = new TimeSpan(DateTime.Now.Ticks);
                     TimeSpan timeSpan2 = timeSpan.Subtract(Device_LastTimeSpan);
-                    if ((tmpspi & 0x07) == 0x07 && key2StateType == ButtonStateType.Key_Down)
+                    if ((tmpspi & 0x07) == 0x07 && (key2StateType == ButtonStateType.Key_Down || key2StateType == ButtonStateType.None))
                     {
                         Log.Information("key2 抬起");
-                        key2StateType = ButtonStateType.Key_Up;
                         Device_LastTimeSpan = timeSpan;
-                        if (timeSpan2.TotalMilliseconds <= buttonLongDownTime)
+                        if (timeSpan2.TotalMilliseconds <= buttonLongDownTime && key2StateType == ButtonStateType.Key_Down)
                         {
                             buttonCommandType = ButtonCommandType.Key2_Click;
                             IsDoAction = true;
                             Log.Information("key2 click");
                         }
+                        key2StateType = ButtonStateType.Key_Up;
                     }
                     if ((tmpspi & 0x07) == 0x02 && key2StateType == ButtonStateType.Key_Down && timeSpan2.TotalMilliseconds > buttonLongDownTime)
                     {
@@ -208,19 +207,19 @@ namespace IntraoralCamera
                     TimeSpan timeSpan = new TimeSpan(DateTime.Now.Ticks);
                     TimeSpan timeSpan2 = timeSpan.Subtract(Device_LastTimeSpan);
 
-                    if ((tmpspi & 0x07) == 0x07 && key3StateType == ButtonStateType.Key_Down)
+                    if ((tmpspi & 0x07) == 0x07 && (key3StateType == ButtonStateType.Key_Down || key3StateType == ButtonStateType.None))
                     {
                         Log.Information("key3 抬起");
-                        key3StateType = ButtonStateType.Key_Up;
                         Device_LastTimeSpan = timeSpan;
-                        if (timeSpan2.TotalMilliseconds <= buttonLongDownTime)
+                        if (timeSpan2.TotalMilliseconds <= buttonLongDownTime && key3StateType == ButtonStateType.Key_Down)
                         {
                             buttonCommandType = ButtonCommandType.Key3_Click;
                             IsDoAction = true;
                             Log.Information("key3 click");
                         }
+                        key3StateType = ButtonStateType.Key_Up;
                     }
-                    if ((tmpspi & 0x07) == 0x02 && key3StateType == ButtonStateType.Key_Down && timeSpan2.TotalMilliseconds > buttonLongDownTime)
+                    if ((tmpspi & 0x07) == 0x03 && key3StateType == ButtonStateType.Key_Down && timeSpan2.TotalMilliseconds > buttonLongDownTime)
                     {
                         key3StateType = ButtonStateType.None;
                         buttonCommandType = ButtonCommandType.Key3_LClick;
@@ -251,17 +250,17 @@ namespace IntraoralCamera
                     TimeSpan timeSpan = new TimeSpan(DateTime.Now.Ticks);
                     TimeSpan timeSpan2 = timeSpan.Subtract(Device_LastTimeSpan);
 
-                    if ((tmpspi & 0x07) == 0x07 && key4StateType == ButtonStateType.Key_Down)
+                    if ((tmpspi & 0x07) == 0x07 && (key4StateType == ButtonStateType.Key_Down || key4StateType == ButtonStateType.None))
                     {
                         Log.Information("key4 抬起");
-                        key4StateType = ButtonStateType.Key_Up;
                         Device_LastTimeSpan = timeSpan;
-                        if (timeSpan2.TotalMilliseconds <= buttonLongDownTime)
+                        if (timeSpan2.TotalMilliseconds <= buttonLongDownTime && key4StateType == ButtonStateType.Key_Down)
                         {
                             buttonCommandType = ButtonCommandType.Key4_Click;
                             IsDoAction = true;
                             Log.Information("key4 click");
                         }
+                        key4StateType = ButtonStateType.Key_Up;
                     }
                     if ((tmpspi & 0x07) == 0x04 && key4StateType == ButtonStateType.Key_Down && timeSpan2.TotalMilliseconds > buttonLongDownTime)
                     {

@@ -1482,8 +1482,11 @@ namespace IntraoralCamera
 
             int rtVal = -1;
 
-            //停止录制
-            this.stopRecord();
+            //停止录制; any other state, full screen included, is kept.
+            if (videoState == VideoState.Recording)
+            {
+                this.stopRecord();
+            }
 
             string picPath = CommonFun.GetCurUserPicPath(mainViewModel.Id, mainViewModel.Name);
             try
