@@ -10,7 +10,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Security.Principal;
-using System.Text;
 using System.Threading;
 
 namespace IntraoralCamera
@@ -373,9 +372,7 @@ namespace IntraoralCamera
                 Thread.Sleep(milliseconds);
                 NativeMethods.EnumThreadWindows(threadId, (hWnd, lParam) =>
                 {
-                    StringBuilder name = new StringBuilder(256);
-                    NativeMethods.GetClassName(hWnd, name, name.Capacity);
-                    if (name.ToString() == className)
+                    if (NativeMethods.GetClassName(hWnd) == className)
                     {
                         NativeMethods.PostMessage(hWnd, NativeMethods.WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
                     }

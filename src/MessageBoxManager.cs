@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Text;
 
 namespace IntraoralCamera
 {
@@ -35,19 +34,12 @@ namespace IntraoralCamera
             }
         }
 
-        private static string ClassName(IntPtr hWnd)
-        {
-            StringBuilder name = new StringBuilder(256);
-            NativeMethods.GetClassName(hWnd, name, name.Capacity);
-            return name.ToString();
-        }
-
         private static IntPtr HookCallback(int nCode, IntPtr wParam, IntPtr lParam)
         {
             if (nCode >= 0)
             {
                 NativeMethods.CWPRETSTRUCT msg = (NativeMethods.CWPRETSTRUCT)Marshal.PtrToStructure(lParam, typeof(NativeMethods.CWPRETSTRUCT));
-                if (msg.message == NativeMethods.WM_INITDIALOG && ClassName(msg.hwnd) == "#32770")
+                if (msg.message == NativeMethods.WM_INITDIALOG && NativeMethods.GetClassName(msg.hwnd) == "#32770")
                 {
                     // A message box holds only static texts and its buttons; other dialogs, such
                     // as the file dialogs, hold other controls and keep their own captions.
@@ -56,7 +48,7 @@ namespace IntraoralCamera
                     bool other = false;
                     NativeMethods.EnumChildWindows(msg.hwnd, (child, param) =>
                     {
-                        string name = ClassName(child);
+                        string name = NativeMethods.GetClassName(child);
                         if (name == "Button")
                         {
                             button = child;
