@@ -220,11 +220,11 @@ namespace IntraoralCamera
                     {
                         System.Drawing.Bitmap bitPic;
                         System.Drawing.Image sourceImg = byteArrayToImage(jpg_buf, size);
-                        if (MainWindow.flipState == MainWindow.FlipState.VFlip)
+                        if (MainWindow.flipState == MainWindow.FlipState.VFlip || MainWindow.flipState == MainWindow.FlipState.HVFlip)
                         {
                             VerticalFlip(ref sourceImg);
                         }
-                        if (MainWindow.flipState == MainWindow.FlipState.HFlip)
+                        if (MainWindow.flipState == MainWindow.FlipState.HFlip || MainWindow.flipState == MainWindow.FlipState.HVFlip)
                         {
                             HorizontalFlip(ref sourceImg);
                         }

@@ -735,6 +735,7 @@ namespace IntraoralCamera
             patient.Sex = sex;
             patient.Phone = phone;
             patient.Adress = txtAdress.Text;
+            patient.Description = rtbDescription.Text;
 
             if (CommonFun.AddPatient(patient))
             {
@@ -803,8 +804,9 @@ namespace IntraoralCamera
         string oldRtbDescription;
         private void RtbDescription_LostFocus(object sender, RoutedEventArgs e)
         {
-            // Nothing is saved while no patient ID is shown.
-            if (labID.Content.ToString() == "")
+            // Nothing is saved while no patient ID is shown, nor while the add form is open: the
+            // text then belongs to the new patient, and SavePatientBtn_Click stores it.
+            if (labID.Content.ToString() == "" || SavePatientBtn.Visibility == Visibility.Visible)
             {
                 return;
             }
@@ -1091,6 +1093,10 @@ namespace IntraoralCamera
                 FlipVBtn.Visibility = Visibility.Visible;
                 CloseFlipVBtn.Visibility = Visibility.Collapsed;
                 MergeSaveBtn.Visibility = Visibility.Collapsed;
+                if (DeviceMode == 0)
+                {
+                    FullScreenBtn.Visibility = Visibility.Visible;
+                }
             }
             else
             {
@@ -1103,6 +1109,12 @@ namespace IntraoralCamera
                 if (videPanel == null)
                 {
                     videPanel = new PageCapPre(this);
+                }
+                // A Frame does not navigate to the content it already holds, so Loaded would not
+                // fire again; the page's preview start is called directly then.
+                if (Page.Content == videPanel)
+                {
+                    videPanel.StartPreview();
                 }
                 Page.Content = videPanel;
                 CameraOpenTimeSpan = new TimeSpan(DateTime.Now.Ticks);

@@ -2,6 +2,7 @@ using IntraoralCamera.Model;
 using IntraoralCamera.Properties;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
@@ -193,12 +194,15 @@ namespace IntraoralCamera.View
         private void BtnSave_Click(object sender, RoutedEventArgs e)
         {
             Picture picture = new Picture();
-            // For the picture preview path, contrlIndex is 0, so this returns 0.
             int selIndex = GetSelIndex();
             if (ppp != null)
             {
-                picture.PicName = ppp.picture.PicName;
-                picture.PicFullName = ppp.picture.PicFullName;
+                // Previous/Next may have moved the picture view on since it opened, so the list
+                // entry is found by the name of the file that was marked here.
+                string markedName = Path.GetFileName(new Uri(imagePath).LocalPath);
+                selIndex = ppp.mainWin.mainViewModel.PicListBoxs.ToList().FindIndex(p => p.PicName == markedName);
+                picture = ppp.mainWin.mainViewModel.PicListBoxs[selIndex];
+                ppp.picture = picture;
                 this.SaveFile(picture.PicFullName);
                 // The list entry is removed after the file is rewritten, and the preview is then
                 // reloaded from disk to show the marked image.
@@ -317,8 +321,8 @@ namespace IntraoralCamera.View
                     // strokes because it is a child of the canvas.
                     RenderTargetBitmap render = new RenderTargetBitmap((int)inkCanv.ActualWidth, (int)inkCanv.ActualHeight, 96, 96, PixelFormats.Default);
                     render.Render(inkCanv);
-                    // The file content is always BMP, whatever extension the path carries.
-                    BmpBitmapEncoder encoder = new BmpBitmapEncoder();
+                    // The pictures are .jpg files, so the content is JPEG too.
+                    JpegBitmapEncoder encoder = new JpegBitmapEncoder();
                     encoder.Frames.Add(BitmapFrame.Create(render));
                     encoder.Save(fs);
                     fs.Close();

@@ -97,11 +97,17 @@ namespace IntraoralCamera.View
             }
         }          
 
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            StartPreview();
+        }
+
         /// <summary>
         /// Order matters: the temp path comes first because the frozen tiles are read from it
-        /// later, then layout, then the device check, then the preview restart.
+        /// later, then layout, then the device check, then the preview restart. MainWindow.DoPre
+        /// calls it directly when the page is already in the Frame, where Loaded does not fire.
         /// </summary>
-        private void Page_Loaded(object sender, RoutedEventArgs e)
+        public void StartPreview()
         {
             CaptureSDK.SetTempRootPath(CommonFun.GetTempRootPath());
             initOneScreen();
@@ -173,6 +179,8 @@ namespace IntraoralCamera.View
             if (MainWindow.DeviceMode == 0)
             {
                 mainWin.RecordBtn.Visibility = Visibility.Hidden;
+                mainWin.FullScreenBtn.Visibility = Visibility.Visible;
+                mainWin.FourSrceenBtn.Visibility = Visibility.Visible;
             }
             // Device type 1 always writes the LED-on value. Types 2 to 4 read the register and
             // flip only their own bit (0x20 or 0x08) when it is clear, leaving the other bits as

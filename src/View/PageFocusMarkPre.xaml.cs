@@ -35,6 +35,12 @@ namespace IntraoralCamera.View
             // Each new page starts with tile 1 selected, which matches the XAML where only bf1 is
             // visible.
             CurSelFocusMarkIndex = 1;
+            // A new page starts empty. The shared saved images are not reset on unload, because
+            // opening the marking view unloads this page and Page_Loaded shows them on return.
+            MainWindow.pfmp_oldSource1 = MainWindow.bfNoImage;
+            MainWindow.pfmp_oldSource2 = MainWindow.bfNoImage;
+            MainWindow.pfmp_oldSource3 = MainWindow.bfNoImage;
+            MainWindow.pfmp_oldSource4 = MainWindow.bfNoImage;
             mainWin.RecordBtn.Visibility = Visibility.Hidden;
             mainWin.SnapshotBtn.Visibility = Visibility.Hidden;
             mainWin.FocusMarkBtn.Visibility = System.Windows.Visibility.Visible;
@@ -60,15 +66,6 @@ namespace IntraoralCamera.View
             // pfmpModel stays null if the DataContext is not a PageFocusMarkPreModel, and then the
             // tooltip handler would throw.
             pfmpModel = DataContext as PageFocusMarkPreModel;
-        }
-        private void Page_Unloaded(object sender, RoutedEventArgs e)
-        {
-            // When the page leaves, the shared saved images go back to the placeholder, so the
-            // next open starts empty unless they are set again.
-            MainWindow.pfmp_oldSource1 = MainWindow.bfNoImage;
-            MainWindow.pfmp_oldSource2 = MainWindow.bfNoImage;
-            MainWindow.pfmp_oldSource3 = MainWindow.bfNoImage;
-            MainWindow.pfmp_oldSource4 = MainWindow.bfNoImage;
         }
 
         /// <summary>

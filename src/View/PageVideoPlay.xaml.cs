@@ -22,8 +22,8 @@ namespace IntraoralCamera.View
         private DispatcherTimer timer;
 
         /// <summary>
-        /// Static, so play/pause state is shared across page instances. It starts as false even
-        /// though the page begins playing, so the first click pauses.
+        /// Static, so play/pause state is shared across page instances. True means the next
+        /// click plays; it is set to false whenever playback starts, so the first click pauses.
         /// </summary>
         public static bool isPlaying = false;
 
@@ -65,6 +65,7 @@ namespace IntraoralCamera.View
             try
             {
                 VideoPlay.Play();
+                isPlaying = false;
                 // MediaOpened should come within 3 seconds; DelayFun then tells the user if it
                 // never did.
                 Thread thread = new Thread(DelayFun);
@@ -213,7 +214,7 @@ namespace IntraoralCamera.View
 
             imgBr.Stretch = Stretch.Uniform;
             btnPlayPause.Background = imgBr;
-            isPlaying = false;
+            isPlaying = true;
 
             try
             {
@@ -242,6 +243,7 @@ namespace IntraoralCamera.View
                     VideoPlay.Stop();
                     VideoPlay.Source = new Uri(selVideoFullName);
                     VideoPlay.Play();
+                    isPlaying = false;
                 }
                 catch (Exception exp)
                 {
@@ -266,6 +268,7 @@ namespace IntraoralCamera.View
                     VideoPlay.Stop();
                     VideoPlay.Source = new Uri(selVideoFullName);
                     VideoPlay.Play();
+                    isPlaying = false;
                 }
                 catch (Exception exp)
                 {
