@@ -138,6 +138,7 @@ namespace IntraoralCamera
         public static void SetParentHwndNew(IntPtr intPtr, int isFullScreen)
         {
             videHander = intPtr;
+            g?.Dispose();
             g = System.Drawing.Graphics.FromHwnd(videHander);
             // Size comes from the WinForms control owning the handle. For a handle with no such
             // control, the first screen's working area is used.
@@ -209,6 +210,7 @@ namespace IntraoralCamera
 
             IsPreview = true;
             previewTask = Task.Run(() => {
+                g?.Dispose();
                 g = System.Drawing.Graphics.FromHwnd(videHander);
                 // 循环取jpg格式图片
                 while (IsPreview)
@@ -220,6 +222,11 @@ namespace IntraoralCamera
                     {
                         System.Drawing.Bitmap bitPic;
                         System.Drawing.Image sourceImg = byteArrayToImage(jpg_buf, size);
+                        // A frame that does not decode, such as a partial JPEG, is skipped.
+                        if (sourceImg == null)
+                        {
+                            continue;
+                        }
                         if (MainWindow.flipState == MainWindow.FlipState.VFlip || MainWindow.flipState == MainWindow.FlipState.HVFlip)
                         {
                             VerticalFlip(ref sourceImg);
@@ -232,6 +239,7 @@ namespace IntraoralCamera
                         // Every frame is scaled to 1280x960 whatever w and h were passed, so
                         // snapshots and video always have that size.
                         bitPic = new Bitmap(sourceImg, 1280, 960);
+                        sourceImg.Dispose();
                         // Clearing the flag before saving means one request gives exactly one
                         // photo. PhotoFileName is set only after Save returns, so anything
                         // watching it sees a finished file.
@@ -271,8 +279,8 @@ namespace IntraoralCamera
                         }
                         
                         // Controls must be touched on their UI thread, so the new frame is posted
-                        // rather than assigned from the worker.
-                        picBox.BeginInvoke(new Action(() => { picBox.Image = bitPic; }));
+                        // rather than assigned from the worker. The frame it replaces is released.
+                        picBox.BeginInvoke(new Action(() => { System.Drawing.Image oldPic = picBox.Image; picBox.Image = bitPic; oldPic?.Dispose(); }));
                     }
                     else
                     {
@@ -293,13 +301,16 @@ namespace IntraoralCamera
         //byte[] 转图片
         private static System.Drawing.Image byteArrayToImage(byte[] Bytes, int count)
         {
-            // Returns null when the bytes do not decode as an image.
+            // Returns null when the bytes do not decode as an image. GDI+ reads an image's stream
+            // for as long as the image is used, so a copy is returned while the stream is open.
             using (MemoryStream ms = new MemoryStream(Bytes, 0, count))
             {
                 try
                 {
-                    var image = System.Drawing.Image.FromStream(ms);
-                    return image;
+                    using (var image = System.Drawing.Image.FromStream(ms))
+                    {
+                        return new Bitmap(image);
+                    }
                 }
                 catch (Exception)
                 {
@@ -315,11 +326,11 @@ namespace IntraoralCamera
         {
             // CreateNew throws if the file already exists, so an existing file is never
             // overwritten.
-            FileStream fs = new FileStream(snapFileFullName, FileMode.CreateNew);
-            fs.Write(imagedata, 0, length);
-            fs.Flush();
-            fs.Close();
-            fs.Dispose();
+            using (FileStream fs = new FileStream(snapFileFullName, FileMode.CreateNew))
+            {
+                fs.Write(imagedata, 0, length);
+                fs.Flush();
+            }
         }
 
 

@@ -402,8 +402,9 @@ namespace IntraoralCamera
                     }
                     else if (MainWindow.videoState == MainWindow.VideoState.ImageView)
                     {
-                        PagePicPre pagePicPre = (PagePicPre)mainWin.Page.Content;
-                        pagePicPre.DoPicNext(true);
+                        // As for key1, ImageView can be set while another page is shown.
+                        PagePicPre pagePicPre = mainWin.Page.Content as PagePicPre;
+                        pagePicPre?.DoPicNext(true);
                     }
                     else if (MainWindow.videoState == MainWindow.VideoState.DelConfirm)
                     {

@@ -420,9 +420,9 @@ namespace IntraoralCamera
                     }
                     else if (MainWindow.videoState == MainWindow.VideoState.ImageView)
                     {
-                        // In ImageView the page content is taken to be PagePicPre.
-                        View.PagePicPre PA = (View.PagePicPre)mainWin.Page.Content;
-                        PA.DoPicBack(true);
+                        // ImageView can be set while another page, such as the marking view, is shown.
+                        View.PagePicPre PA = mainWin.Page.Content as View.PagePicPre;
+                        PA?.DoPicBack(true);
                     }
                     buttonCommandType = ButtonCommandType.None;
                     IsDoAction = false;
@@ -480,8 +480,8 @@ namespace IntraoralCamera
                 {
                     if (MainWindow.videoState == MainWindow.VideoState.ImageView)
                     {
-                        View.PagePicPre PA = (View.PagePicPre)mainWin.Page.Content;
-                        PA.DoPicNext(true);
+                        View.PagePicPre PA = mainWin.Page.Content as View.PagePicPre;
+                        PA?.DoPicNext(true);
                     }
                     else if (MainWindow.videoState == MainWindow.VideoState.DelConfirm)
                     {

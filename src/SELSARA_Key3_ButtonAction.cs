@@ -283,7 +283,7 @@ namespace IntraoralCamera
                     else if (MainWindow.videoState == MainWindow.VideoState.ImageView)
                     {
                         // 切换成小图
-                        ((View.PagePicPre)mainWin.Page.Content).DoPicBack(true);
+                        (mainWin.Page.Content as View.PagePicPre)?.DoPicBack(true);
                     }
                     else if (MainWindow.videoState == MainWindow.VideoState.DelConfirm)
                     {
@@ -358,7 +358,7 @@ namespace IntraoralCamera
                     else if (MainWindow.videoState == MainWindow.VideoState.ImageView)
                     {
                         // 下一张图片
-                        ((View.PagePicPre)mainWin.Page.Content).DoPicNext(true);
+                        (mainWin.Page.Content as View.PagePicPre)?.DoPicNext(true);
                     }
                     else if (MainWindow.videoState == MainWindow.VideoState.DelConfirm)
                     {

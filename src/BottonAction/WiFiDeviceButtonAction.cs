@@ -20,11 +20,11 @@ namespace IntraoralCamera.BottonAction
             buttonCommandType = ButtonCommandType.None;
             Task.Run(() =>
             {
-                try
+                // Polling runs until MainWindow.ButtonCommandThreadState turns false; an exception
+                // in one pass is logged, the pending command is dropped, and polling goes on.
+                while (MainWindow.ButtonCommandThreadState)
                 {
-                    // Polling runs until MainWindow.ButtonCommandThreadState turns false; any
-                    // exception ends the loop for good, because the catch sits outside the while.
-                    while (MainWindow.ButtonCommandThreadState)
+                    try
                     {
                         // The shared key_state is overwritten on every pass, so a code that is not
                         // handled in this pass is lost.
@@ -84,10 +84,13 @@ namespace IntraoralCamera.BottonAction
                             Thread.Sleep(TimeSpan.FromMilliseconds(100));
                         }
                     }
-                }
-                catch (Exception ex)
-                {
-                    Console.Write(ex.Message);
+                    catch (Exception ex)
+                    {
+                        Evlarix.Common.Log.Error(ex.Message);
+                        buttonCommandType = ButtonCommandType.None;
+                        IsDoAction = false;
+                        Thread.Sleep(TimeSpan.FromMilliseconds(100));
+                    }
                 }
             });
 
@@ -180,7 +183,7 @@ namespace IntraoralCamera.BottonAction
                         }
                         else if (MainWindow.videoState == MainWindow.VideoState.ImageView)
                         {
-                            ((View.PagePicPre)mainWin.Page.Content).DoPicBack(true);
+                            (mainWin.Page.Content as View.PagePicPre)?.DoPicBack(true);
                         }
                         else if (MainWindow.videoState == MainWindow.VideoState.DelConfirm)
                         {
@@ -245,7 +248,7 @@ namespace IntraoralCamera.BottonAction
                     }
                     else if (MainWindow.videoState == MainWindow.VideoState.ImageView)
                     {
-                        ((View.PagePicPre)mainWin.Page.Content).DoPicNext(true);
+                        (mainWin.Page.Content as View.PagePicPre)?.DoPicNext(true);
                     }
                     else if (MainWindow.videoState == MainWindow.VideoState.DelConfirm)
                     {
