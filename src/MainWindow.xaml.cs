@@ -688,9 +688,9 @@ namespace IntraoralCamera
                 return;
             }
 
-            // Age must be one or more digits with nothing else in the field.
+            // Age must be one or more digits with nothing else in the field, and fit an int.
             Regex ageReg = new Regex(@"^[\d]+$");
-            if (!ageReg.IsMatch(txtAge.Text))
+            if (!ageReg.IsMatch(txtAge.Text) || !int.TryParse(txtAge.Text, out int age))
             {
                 try
                 {
@@ -723,7 +723,6 @@ namespace IntraoralCamera
             // The new ID comes from CommonFun.GetMaxID, which is shown in labNewID when Add is
             // clicked.
             int id = int.Parse(labNewID.Content.ToString());
-            int age = int.Parse(txtAge.Text);
             // The selected index is stored as the sex code. It lines up with the SexDic keys 0
             // (male) and 1 (female) only because the items are added in that order.
             int sex = combSex.SelectedIndex;
@@ -1196,6 +1195,8 @@ namespace IntraoralCamera
                 _state = State.Start;
 
                 RecordBtn.SetResourceReference(Button.StyleProperty, "Buttonlist");
+                // The start time is set before the timer, whose first check runs at once.
+                RecordTimeSpan = new TimeSpan(DateTime.Now.Ticks);
                 try
                 {
                     // Checks the elapsed recording time once per second starting immediately. It
@@ -1206,7 +1207,6 @@ namespace IntraoralCamera
                 {
                     Log.Error("RecordTimer Create Fail!");
                 }
-                RecordTimeSpan = new TimeSpan(DateTime.Now.Ticks);
                 VideoListPage.IsSelected = true;
 
                 object sVal = TryFindResource("BtnStopRecord");
@@ -2106,14 +2106,15 @@ namespace IntraoralCamera
             try
             {
                 System.Configuration.Configuration config = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None);
-                // Writes the mode under the DeviceType key in the exe config file. Any failure is
-                // silently ignored, and the new mode takes effect only after a restart.
+                // Writes the mode under the DeviceType key in the exe config file. A failure is
+                // logged and shown, and the new mode takes effect only after a restart.
                 config.AppSettings.Settings["DeviceType"].Value = DeviceMode.ToString();
                 config.Save();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Log.Error(ex.Message);
+                MessageBox.Show(ex.Message);
             }
             MessageBoxManager.Unregister();
         }

@@ -203,10 +203,13 @@ namespace IntraoralCamera.View
                 selIndex = ppp.mainWin.mainViewModel.PicListBoxs.ToList().FindIndex(p => p.PicName == markedName);
                 picture = ppp.mainWin.mainViewModel.PicListBoxs[selIndex];
                 ppp.picture = picture;
-                this.SaveFile(picture.PicFullName);
-                // The list entry is removed after the file is rewritten, and the preview is then
-                // reloaded from disk to show the marked image.
+                if (!this.SaveFile(picture.PicFullName))
+                    return;
+                // The list entry is removed and put back in its place after the file is rewritten,
+                // so its thumbnail is read again, and the preview is then reloaded from disk to
+                // show the marked image.
                 ppp.mainWin.mainViewModel.PicListBoxs.RemoveAt(selIndex);
+                ppp.mainWin.mainViewModel.PicListBoxs.Insert(selIndex, picture);
                 Thread.Sleep(10);
                 BitmapFrame bf = BitmapFrame.Create(new Uri(picture.PicFullName), BitmapCreateOptions.IgnoreImageCache, BitmapCacheOption.OnLoad);
                 ppp.PicPre.Source = bf;
@@ -217,8 +220,12 @@ namespace IntraoralCamera.View
                 {
                     picture.PicName = pfmp.mainWin.mainViewModel.PicListBoxs[selIndex].PicName;
                     picture.PicFullName = pfmp.mainWin.mainViewModel.PicListBoxs[selIndex].PicFullName;
-                    this.SaveFile(picture.PicFullName);
+                    if (!this.SaveFile(picture.PicFullName))
+                        return;
+                    // Put back in its place, so the stored focus indexes still point at their
+                    // pictures.
                     pfmp.mainWin.mainViewModel.PicListBoxs.RemoveAt(selIndex);
+                    pfmp.mainWin.mainViewModel.PicListBoxs.Insert(selIndex, picture);
                     Thread.Sleep(10);
                     BitmapFrame bf = BitmapFrame.Create(new Uri(picture.PicFullName), BitmapCreateOptions.IgnoreImageCache, BitmapCacheOption.OnLoad);
                     // More than one focus slot can show the same gallery index, so every matching
@@ -271,7 +278,8 @@ namespace IntraoralCamera.View
                 Picture picture = new Picture();
                 picture.PicName = CommonFun.CreatFileName(".jpg");
                 picture.PicFullName = imageSavePath + "\\" + picture.PicName;
-                this.SaveFile(picture.PicFullName);
+                if (!this.SaveFile(picture.PicFullName))
+                    return;
                 // The new picture goes to the front of the gallery list.
                 ppp.mainWin.mainViewModel.PicListBoxs.Insert(0, picture);
                 BitmapFrame bf = BitmapFrame.Create(new Uri(picture.PicFullName), BitmapCreateOptions.IgnoreImageCache, BitmapCacheOption.OnLoad);
@@ -284,7 +292,8 @@ namespace IntraoralCamera.View
                 Picture picture = new Picture();
                 picture.PicName = CommonFun.CreatFileName(".jpg");
                 picture.PicFullName = imageSavePath + "\\" + picture.PicName;
-                this.SaveFile(picture.PicFullName);
+                if (!this.SaveFile(picture.PicFullName))
+                    return;
                 pfmp.mainWin.mainViewModel.PicListBoxs.Insert(0, picture);
                 BitmapFrame bf = BitmapFrame.Create(new Uri(picture.PicFullName), BitmapCreateOptions.IgnoreImageCache, BitmapCacheOption.OnLoad);
                 // Insert(0, ...) shifts every existing gallery item down by one, so each stored
@@ -310,7 +319,7 @@ namespace IntraoralCamera.View
             }
         }
 
-        private void SaveFile(string filePath)
+        private bool SaveFile(string filePath)
         {
             try
             {
@@ -330,10 +339,13 @@ namespace IntraoralCamera.View
             }
             catch (Exception ex)
             {
-                // A failure is only logged. Callers carry on and reload or list the path as if the
-                // write had succeeded.
+                // A failure is logged and shown, and false tells the callers not to reload or list
+                // the path.
                 Evlarix.Common.Log.Error(ex.Message);
+                MessageBox.Show(ex.Message);
+                return false;
             }
+            return true;
         }
         /// <summary>
         /// This maps focus slots 1 to 4 to their stored gallery index. Any other contrlIndex yields

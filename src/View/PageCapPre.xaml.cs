@@ -280,7 +280,15 @@ namespace IntraoralCamera.View
 
         private void Page_Unloaded(object sender, RoutedEventArgs e)
         {
-            CaptureSDK.StopPre();
+            // Stops the preview the way StartPreview started it.
+            if (MainWindow.DeviceMode == 0)
+            {
+                CaptureSDK.StopPre();
+            }
+            else
+            {
+                CaptureSDK.StopPreNew();
+            }
             pageCapPre = null;
         }
     }

@@ -17,8 +17,8 @@ namespace IntraoralCamera.View
     public partial class PagePicPre : Page
     {
         /// <summary>
-        /// Shared wheel-zoom transform; each wheel step mutates this one instance and then appends
-        /// it to tg again.
+        /// Shared wheel-zoom transform; each wheel step mutates this one instance, which is added to
+        /// tg only once.
         /// </summary>
         private ScaleTransform totalScale = new ScaleTransform();
         /// <summary>
@@ -448,10 +448,11 @@ namespace IntraoralCamera.View
         {
             try
             {
-                // Appends the same ScaleTransform instance on every wheel event. Freezable
-                // transforms that are already in use can throw here, which is logged and
-                // swallowed.
-                tg.Children.Add(totalScale);
+                // The ScaleTransform is added once, so the scale set above is applied once.
+                if (!tg.Children.Contains(totalScale))
+                {
+                    tg.Children.Add(totalScale);
+                }
                 picShow.RenderTransform = tg;
             }
             catch (Exception exp)

@@ -112,8 +112,9 @@ namespace IntraoralCamera.View
             
             sliderPosition.Maximum = s;
 
-            // A new timer is created on every MediaOpened, including after previous/next, and
-            // earlier timers are not stopped.
+            // A new timer is created on every MediaOpened, including after previous/next; the
+            // earlier one is stopped first.
+            timer?.Stop();
             timer = new DispatcherTimer();
             //interval used to update the slider position
             try
@@ -139,9 +140,12 @@ namespace IntraoralCamera.View
         {
             try
             {
-                // Setting Value raises ValueChanged, which writes the position back to the player
-                // every second.
-                sliderPosition.Value = VideoPlay.Position.TotalSeconds;
+                // ValueChanged seeks the player, so it is not called while the timer follows
+                // playback.
+                double position = VideoPlay.Position.TotalSeconds;
+                sliderPosition.ValueChanged -= sliderPosition_ValueChanged;
+                sliderPosition.Value = position;
+                sliderPosition.ValueChanged += sliderPosition_ValueChanged;
             }
             catch (Exception exp)
             {
@@ -155,8 +159,7 @@ namespace IntraoralCamera.View
         {
             try
             {
-                // Any change to the slider seeks the player, whether it came from the user or from
-                // the timer.
+                // A change to the slider by the user seeks the player.
                 VideoPlay.Position = TimeSpan.FromSeconds(sliderPosition.Value);
             }
             catch (Exception exp)
@@ -279,8 +282,9 @@ namespace IntraoralCamera.View
 
         private void Page_Unloaded(object sender, RoutedEventArgs e)
         {
-            // Close releases the media. Clearing the name marks that no video is currently
-            // playing.
+            // Close releases the media and the slider timer stops. Clearing the name marks that no
+            // video is currently playing.
+            timer?.Stop();
             VideoPlay.Close();
             mainWin.mainViewModel.CurPlayVideoFullName = "";
         }

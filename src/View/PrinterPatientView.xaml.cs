@@ -275,11 +275,11 @@ namespace IntraoralCamera.View
                 return;
             }
 
-            // The age must be digits only, so an empty age is rejected.
+            // The age must be digits only that fit an int, so an empty age is rejected.
             System.Text.RegularExpressions.Regex r = new Regex("^[\\d]+$");
             try
             {
-                if (!r.IsMatch(this.txtAge.Text))
+                if (!r.IsMatch(this.txtAge.Text) || !int.TryParse(this.txtAge.Text, out _))
                 {
                     System.Windows.MessageBox.Show(string.Format(CultureInfo.CurrentCulture, Application.Current.TryFindResource("MsgAgeVerify").ToString()));
                     return;
@@ -407,10 +407,13 @@ namespace IntraoralCamera.View
                             for (int i = 0; i < this.ppvModel.PicListBoxs.Count; i++)
                             {
                                 // Every picture is added as "image/jpeg", whatever its extension,
-                                // at a fixed size of 120 by 210. These file streams are not
-                                // disposed here.
-                                Xceed.Words.NET.Picture h1 = document.AddImage(new System.IO.FileStream(this.ppvModel.PicListBoxs[i].PicFullName, FileMode.Open, FileAccess.Read), "image/jpeg").CreatePicture(120, 210);
-                                table.Rows[4].Cells[1].Paragraphs[0].AppendPicture(h1);
+                                // at a fixed size of 120 by 210. The file is closed once it is in
+                                // the document.
+                                using (var picStream = new System.IO.FileStream(this.ppvModel.PicListBoxs[i].PicFullName, FileMode.Open, FileAccess.Read))
+                                {
+                                    Xceed.Words.NET.Picture h1 = document.AddImage(picStream, "image/jpeg").CreatePicture(120, 210);
+                                    table.Rows[4].Cells[1].Paragraphs[0].AppendPicture(h1);
+                                }
                             }
                         }
                         // The file is saved even when the caption is not found, leaving the
@@ -421,7 +424,8 @@ namespace IntraoralCamera.View
             }
             catch (Exception ex)
             {
-                Log.Information(ex.Message);
+                Log.Error(ex.Message);
+                System.Windows.MessageBox.Show(ex.Message);
             }
         }
     }
